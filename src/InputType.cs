@@ -1,0 +1,8 @@
+namespace Invector.CharacterController;
+
+public enum InputType
+{
+    Mobile,
+    KeyBoard,
+    Controler
+}
