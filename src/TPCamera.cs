@@ -14,7 +14,7 @@ public class TPCamera : MonoBehaviour
         ["Aim"] = (1.5f, 1.6f),
         ["CrouchAim"] = (1.5f, 1f),
     };
-    public float yaw, pitch, distance, height;
+    public float yaw, pitch, distance = 3f, height = 1.6f;
     public float sensitivity = 3f, minPitch = -40f, maxPitch = 70f, minDistance = 1f, maxDistance = 6f;
 
     public void ChangeState(string name, bool smooth)
