@@ -367,7 +367,7 @@ namespace Invector.CharacterController
                     action = true;
                 }
             }
-			else if ((Input.GetButton("A") && !actions) || trigger.autoAction && !actions && (testtip = true))
+			else if ((Input.GetButton("A") && !actions) || trigger.autoAction && !actions && (testtip == true))
 			{
 				action = true;
 				if (hud != null) hud.DisableSprite();

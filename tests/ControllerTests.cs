@@ -126,8 +126,11 @@ public class ControllerTests
     {
         Run("50 Vertical=1");
         Assert.Equal((true, "Press A to climb up"), (Position.z < 3.6f, character.hud.message));
+        character.testtip = false;
+        TPCamera.FindObjectOfType<TriggerAction>().autoAction = true;
+        Run("1");
         Run("2 A");
-        Assert.Equal(new Vector3(0, 1.5f, 5), Position);
+        Assert.Equal((new Vector3(0, 1.5f, 5), false), (Position, character.testtip));
         Example.Box("StepUp", new Vector3(0, 2.5f, 6), new Vector3(2, 1, 1));
         Assert.Contains("Warning: Missing TriggerAction", Output("1"));
     }
