@@ -127,7 +127,7 @@ public class ControllerTests
         Run("50 Vertical=1");
         Assert.Equal((true, "Press A to climb up"), (Position.z < 3.6f, character.hud.message));
         character.testtip = false;
-        TPCamera.FindObjectOfType<TriggerAction>().autoAction = true;
+        MonoBehaviour.FindObjectOfType<TriggerAction>().autoAction = true;
         Run("1");
         Run("2 A");
         Assert.Equal((new Vector3(0, 1.5f, 5), false), (Position, character.testtip));
