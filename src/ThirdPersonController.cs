@@ -362,8 +362,7 @@ namespace Invector.CharacterController
                 {
                     if (hud != null) hud.DisableSprite();
                     matchTarget = trigger.target;                   
-                    var lookPos = hitObject.transform.rotation;
-                    transform.rotation = lookPos;                                       
+                    transform.rotation = hitObject.transform.rotation;                                       
                     action = true;
                 }
             }
@@ -373,8 +372,7 @@ namespace Invector.CharacterController
 				if (hud != null) hud.DisableSprite();
 				matchTarget = trigger.target;
       
-				var lookPos = hitObject.transform.rotation;
-				transform.rotation = lookPos;
+				transform.rotation = hitObject.transform.rotation;
 			}
         }
 		
