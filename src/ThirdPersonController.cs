@@ -69,7 +69,7 @@ namespace Invector.CharacterController
             }
             else
             {                
-                input = new Vector2(0,0);
+                input = Vector2.zero;
                 speed = 0f;
                 canSprint = false;
             }
